@@ -1,0 +1,5 @@
+namespace Demands;
+
+public static partial class ServiceCollectionExtensions
+{
+}
