@@ -170,6 +170,8 @@ public static class EnumerableExtensions
 
 	public static bool IsEmpty<T>(this IEnumerable<T> source) => !source.Any();
 
+	public static string ToCommaSeparatedString<T>(this IEnumerable<T> self) => string.Join(", ", self);
+
 	public static ConcurrentDictionary<TKey, TValue> ToConcurrentDictionary<TKey, TValue>(this IEnumerable<KeyValuePair<TKey, TValue>> self) where TKey : notnull
 		=> new(self);
 

@@ -31,7 +31,8 @@ public static class ServiceCollectionExtensions
     {
         // A null key from an attribute without one binds from the configuration root.
         var key = GetKey(typeof(TConfig));
-        self.AddOptions<TConfig>().Bind(configuration.GetSection(key));
+        var section = key is null ? configuration : configuration.GetSection(key);
+        self.AddOptions<TConfig>().Bind(section);
         // Exposes the bound value directly, so consumers can take TConfig without IOptions.
         self.AddSingleton(x => x.GetRequiredService<IOptions<TConfig>>().Value);
 
@@ -39,7 +40,7 @@ public static class ServiceCollectionExtensions
         // does not apply to it.
         var config = new TConfig();
 
-        configuration.Bind(key, config);
+        section.Bind(config);
 
         return config;
     }
