@@ -112,6 +112,7 @@ public class DemandsTests
         Assert.Equal(new[] { 2, 3, 4 }, ten.GetRangeCustom(2, 3));
         Assert.Equal(new[] { 8, 9 }, ten.GetRangeCustom(8, 5));
         Assert.Empty(ten.GetRangeCustom(11, 1));
+        Assert.Empty(new[] { 7 }.GetRangeCustom(1, 1));
         Assert.Equal(new[] { new[] { 1, 2 }, new[] { 3, 4 }, new[] { 5 } }, Enumerable.Range(1, 5).Batch(2));
         Assert.Equal(new[] { ("a", 0), ("b", 1) }, new[] { "a", "b" }.WithIndex());
         Assert.True(Array.Empty<int>().IsEmpty());

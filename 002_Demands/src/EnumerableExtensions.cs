@@ -117,19 +117,19 @@ public static class EnumerableExtensions
 		self.Select((item, index) => (item, index));
 
 	/// <summary>
-	/// Enumerates the source up to three times; a skip past the end gives an empty list.
+	/// Enumerates the source up to three times; a skip at or past the end gives an empty list.
 	/// </summary>
 	public static List<T> GetRangeCustom<T>(this IEnumerable<T> list, int skip, int count)
 	{
 		var ecount = list.Count();
-		if (skip > ecount || ecount == 0)
+		if (skip >= ecount || ecount == 0)
 			return new List<T>();
 
 		// A range reaching the end is clamped to the remaining elements; for example, 10 elements
 		// with skip 8 and count 5 returns elements 8 and 9.
 		if (skip + count >= ecount)
 		{
-			// With a single element, that element is returned even when skip is 1.
+			// With a single element only skip 0 reaches here, and that element is the range.
 			if (ecount == 1)
 				return list.ToList();
 

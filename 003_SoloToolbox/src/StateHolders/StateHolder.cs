@@ -78,11 +78,13 @@ public class StateHolder<T>
     /// <returns>Задача, которая завершается, когда состояние становится равным заданному.</returns>
     public async Task ObserveBefore(T state)
     {
-        // Re-checks after every wake because changes between Get and Observe could be missed;
-        // returns at once when the state already matches.
+        // Takes the next-change task before reading the state, so a Set between the two still
+        // wakes the loop; returns at once when the state already matches.
+        var next = Observe();
         while (!EqualityComparer<T>.Default.Equals(Get(), state))
         {
-            await Observe().ConfigureAwait(false);
+            await next.ConfigureAwait(false);
+            next = Observe();
         }
     }
 }
