@@ -29,20 +29,19 @@ public abstract class ChainRunner<TStep> : IChainRunner<TStep>
 
         // Groups each step under the first step it depends on; steps depending on none fall under
         // a null key.
-        var groupedBySuccessor =
+        var groupedByPredecessor =
             steps.GroupBy(x => steps
                 .FirstOrDefault(s => x.IsDependentOn(s)))
                 .ToList();
 
         var stepsByPredecessorMap =
-            groupedBySuccessor
+            groupedByPredecessor
                 .Where(x => x.Key is not null)
                 .ToDictionary(x => x.Key!, x => x.ToList());
 
         return CreateChainDepthFirst(
-                groupedBySuccessor
+                groupedByPredecessor
                     .Single(x => x.Key is null)
-                    .Select(x => x)
                     .Single(),
                 stepsByPredecessorMap)
             .ToList();
