@@ -6,7 +6,7 @@ namespace Demands;
 
 public static class SafeAccessTokenHandleExtensions
 {
-	private const uint DUPLCATE_SAME_ACCESS = 0x2;
+	private const uint DUPLICATE_SAME_ACCESS = 0x2;
 
 	public static SafeAccessTokenHandle Duplicate(this SafeAccessTokenHandle accessToken)
 	{
@@ -28,7 +28,7 @@ public static class SafeAccessTokenHandleExtensions
 			ref safeAccessTokenHandle,
 			0,
 			true,
-			DUPLCATE_SAME_ACCESS
+			DUPLICATE_SAME_ACCESS
 		))
 		{
 			// Win32Exception picks up the last Win32 error, which SetLastError keeps for this
