@@ -23,8 +23,7 @@ public static class DateTimeExtensions
 		// but different Kind give the same Guid.
 		var bytes = BitConverter.GetBytes(dt.Ticks);
 		Array.Resize(ref bytes, 16);
-		var guid = new Guid(bytes);
-		return guid;
+		return new Guid(bytes);
 	}
 
 	public static DateOnly ToDateOnly(this DateTime self) =>
